@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Util_Tool
+{
+    public static void FullScreen()
+    {
+        Screen.fullScreen = true;
+    }
+}
