@@ -45,8 +45,6 @@ public class SocketControl
         this.ipAddress = ipAddress;
         this.port = port;
         SocketQuit();
-        // A new socket is made each call; the old one is shut down first only if it was connected.
-        m_clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
         //开启一个线程连接，必须的，否则主线程卡死
         Thread connectThread = new Thread(new ThreadStart(SocketConnect));
@@ -64,6 +62,8 @@ public class SocketControl
                 //此处不能将IP地址写死
                 IPAddress ip = IPAddress.Parse(ipAddress);
                 IPEndPoint point = new IPEndPoint(ip, port);
+                // A new socket for each try: a socket that failed to connect, or was closed, can't be used again.
+                m_clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 m_clientSocket.Connect(point);
                 _isConnected = true;
             }
@@ -100,28 +100,35 @@ public class SocketControl
                 //将数据转换为utf8编码的字符串
                 string cliendRecMsg = Encoding.UTF8.GetString(message, 0, putLen);
 
-                //把消息存进队列
+                //把消息存进队列；读到0字节表示服务器已断开
                 if (putLen > 0)
                 {
                     dataQueue.Enqueue(cliendRecMsg);
+                }
+                else
+                {
+                    throw new SocketException((int)SocketError.ConnectionReset);
                 }
 
             }
             catch
             {
                 goOn = false;
-                //连接错误，需要重连
-                SocketQuit();
-                _isConnected = false;
-                // Reconnect runs on this same receive thread and starts a new receive thread when
-                // it succeeds.
-                SocketConnect();
+                //连接错误，需要重连；SocketQuit 主动断开时不重连
+                if (_isConnected)
+                {
+                    SocketQuit();
+                    // Reconnect runs on this same receive thread and starts a new receive thread
+                    // when it succeeds.
+                    SocketConnect();
+                }
             }
         }
     }
 
     public void SocketQuit()
     {
+        _isConnected = false;
         if (m_clientSocket != null)
         {
             if (m_clientSocket.Connected)
