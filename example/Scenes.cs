@@ -50,12 +50,12 @@ public static class Scenes
             main.MainUI_Speed = Child(canvas, new GameObject("MainUI_Speed", typeof(Text))).GetComponent<Text>();
             main.MainUI_Calorie = Child(canvas, new GameObject("MainUI_Calorie", typeof(Text))).GetComponent<Text>();
             main.MainUI_Distance = Child(canvas, new GameObject("MainUI_Distance", typeof(Text))).GetComponent<Text>();
-            Child(canvas, new GameObject("quit", typeof(RectTransform), typeof(Button))).GetComponent<Button>().onClick.AddListener(main.Quit);
+            Button(canvas, "quit").onClick.AddListener(main.Quit);
 
             SongControl song = Root(roots, new GameObject("music")).AddComponent<SongControl>();
             song.audioClipList = new List<AudioClip> { new AudioClip { name = "song 1" }, new AudioClip { name = "song 2" } };
-            song.playMusicBtn = Child(canvas, new GameObject("play", typeof(RectTransform), typeof(Button))).GetComponent<Button>();
-            song.stopMusicBtn = Child(canvas, new GameObject("stop", typeof(RectTransform), typeof(Button))).GetComponent<Button>();
+            song.playMusicBtn = Button(canvas, "play");
+            song.stopMusicBtn = Button(canvas, "stop");
             song.playMusicBtn.onClick.AddListener(song.SwapSongState);
             song.stopMusicBtn.onClick.AddListener(song.SwapSongState);
 
@@ -95,6 +95,14 @@ public static class Scenes
     {
         child.transform.parent = parent.transform;
         return child;
+    }
+
+    /// <summary>A button under the canvas, labelled with its name.</summary>
+    static Button Button(GameObject canvas, string name)
+    {
+        GameObject button = Child(canvas, new GameObject(name, typeof(RectTransform), typeof(Button)));
+        Child(button, new GameObject("label", typeof(RectTransform), typeof(Text))).GetComponent<Text>().text = name;
+        return button.GetComponent<Button>();
     }
 
     /// <summary>Every object of the scene, parents before children.</summary>
