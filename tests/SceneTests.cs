@@ -171,7 +171,7 @@ public class SceneTests
         Assert.Equal(new[] { 1f, 1f, 1.2f, 1f }, heads.Select(h => h.transform.localScale.x));
 
         Vector3 start = Get("rider 1").transform.localPosition;
-        Send("{\"MsgID\":\"1\",\"ID\":1,\"userName\":\"Bike2,Ann\",\"speed\":12}");
+        Ride(1, "Bike2,Ann", "12");
         Run(60);
         Assert.Equal("Bike2,Ann", heads[1].transform.Find("name").GetComponent<Text>().text);
         Assert.Equal("Bike2,Ann", Get("rider 1").GetComponentInChildren<Text>().text);
