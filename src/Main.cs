@@ -139,92 +139,90 @@ public class Main : MonoBehaviour
         //测试使用代码
         IfPressKey();
 
-        // Starts at 1 when the followed rider is moving; the stop timer adds 1 more, and a total
-        // above 1 forces a rider change.
+        // Starts at 1 when the followed rider is moving; the stop timer adds 2, and a total above
+        // 1 forces a rider change.
         int ifNotZero = 0;
         if (bicycleVOList[curPlayer].Speed > 0)
         {
             ifNotZero = 1;
         }
 
-        string str = string.Empty;
-        // Only one message is handled per frame, and the Clear below discards the rest, so only
-        // the oldest queued message each frame is used.
-        if (UDPManager.GetInstance().dataQueue.Count > 0)
+        // Every queued message is handled this frame, oldest first.
+        while (UDPManager.GetInstance().dataQueue.Count > 0)
         {
+            string str = string.Empty;
             object data = UDPManager.GetInstance().dataQueue.Dequeue();
             if (data != null)
             {
                 str = data.ToString();
             }
-        }
-        if (str != null && str != string.Empty)
-        {
-
-            try
+            if (str != null && str != string.Empty)
             {
-                // Any malformed or unknown packet throws and is swallowed, leaving all rider state
-                // unchanged for this frame.
-                JObject jsonO = (JObject)JsonConvert.DeserializeObject(str);
-                if (jsonO != null)
+
+                try
                 {
-                    switch (jsonO["MsgID"].ToString())
+                    // Any malformed or unknown packet throws and is swallowed, leaving all rider state
+                    // unchanged for this frame.
+                    JObject jsonO = (JObject)JsonConvert.DeserializeObject(str);
+                    if (jsonO != null)
                     {
-                        case "1"://骑行数据
-                            BicycleJSONDataVO vo = JsonUtility.FromJson<BicycleJSONDataVO>(str);
+                        switch (jsonO["MsgID"].ToString())
+                        {
+                            case "1"://骑行数据
+                                BicycleJSONDataVO vo = JsonUtility.FromJson<BicycleJSONDataVO>(str);
                           
-                            // Marks a rider as newly appeared only on the frame its speed crosses
-                            // above 3 km/h; the auto-focus logic below needs this flag.
-                            if (bicycleVODirc[vo.ID].Speed <= Change_Focus_Value && vo.speed > Change_Focus_Value)
-                            {
-                                bicycleVODirc[vo.ID].isAppear = true;
-                            }
-                            bicycleVODirc[vo.ID].ID = vo.ID;
-
-                            // userName carries "machine,player"; with no comma the player name is
-                            // cleared to empty.
-                            string[] StrArray = vo.userName.Split(',');
-                            if (StrArray != null && StrArray.Length > 0)
-                            {
-                                bicycleVODirc[vo.ID].machineName = StrArray[0];
-                                bicycleVODirc[vo.ID].playerName = string.Empty;
-                                if (StrArray.Length > 1)
+                                // Marks a rider as newly appeared only on the frame its speed crosses
+                                // above 3 km/h; the auto-focus logic below needs this flag.
+                                if (bicycleVODirc[vo.ID].Speed <= Change_Focus_Value && vo.speed > Change_Focus_Value)
                                 {
-                                    bicycleVODirc[vo.ID].playerName = StrArray[1];
+                                    bicycleVODirc[vo.ID].isAppear = true;
                                 }
-                            }
+                                bicycleVODirc[vo.ID].ID = vo.ID;
 
-                            bicycleVODirc[vo.ID].Speed = vo.speed;
-                            // Speeds under 2 are tripled, e.g. 1.5 becomes 4.5, which also lifts
-                            // them over the 3 focus threshold.
-                            if (vo.speed < 2)
-                            {
-                                bicycleVODirc[vo.ID].Speed *= multiSpeed;
-                            }
+                                // userName carries "machine,player"; with no comma the player name is
+                                // cleared to empty.
+                                string[] StrArray = vo.userName.Split(',');
+                                if (StrArray != null && StrArray.Length > 0)
+                                {
+                                    bicycleVODirc[vo.ID].machineName = StrArray[0];
+                                    bicycleVODirc[vo.ID].playerName = string.Empty;
+                                    if (StrArray.Length > 1)
+                                    {
+                                        bicycleVODirc[vo.ID].playerName = StrArray[1];
+                                    }
+                                }
 
-                            bicycleVODirc[vo.ID].forceLeft = vo.forceLeft;
-                            bicycleVODirc[vo.ID].forceRight = vo.forceRight;
-                            bicycleVODirc[vo.ID].steps = vo.steps;
-                            bicycleVODirc[vo.ID].calories = vo.calories;
-                            bicycleVODirc[vo.ID].activeFlag = true;
+                                bicycleVODirc[vo.ID].Speed = vo.speed;
+                                // Speeds under 2 are tripled, e.g. 1.5 becomes 4.5, which also lifts
+                                // them over the 3 focus threshold.
+                                if (vo.speed < 2)
+                                {
+                                    bicycleVODirc[vo.ID].Speed *= multiSpeed;
+                                }
+
+                                bicycleVODirc[vo.ID].forceLeft = vo.forceLeft;
+                                bicycleVODirc[vo.ID].forceRight = vo.forceRight;
+                                bicycleVODirc[vo.ID].steps = vo.steps;
+                                bicycleVODirc[vo.ID].calories = vo.calories;
+                                bicycleVODirc[vo.ID].activeFlag = true;
                             
-                            break;
-                        case "2"://收到退出软件请求开始退出
-                            StatusJSONDataVO svo = JsonUtility.FromJson<StatusJSONDataVO>(str);
-                            if (svo.GameState == "0")
-                            {
-                                Application.Quit();
-                            }
-                            break;
+                                break;
+                            case "2"://收到退出软件请求开始退出
+                                StatusJSONDataVO svo = JsonUtility.FromJson<StatusJSONDataVO>(str);
+                                if (svo.GameState == "0")
+                                {
+                                    Application.Quit();
+                                }
+                                break;
+                        }
                     }
                 }
-            }
-            catch (System.Exception e)
-            {
+                catch (System.Exception e)
+                {
 
+                }
             }
         }
-        UDPManager.GetInstance().dataQueue.Clear();
 
 
 
@@ -351,7 +349,7 @@ public class Main : MonoBehaviour
         if (stopTime >= Stop_Long_Time)
         {
             stopTime = 0;
-            ifNotZero += 1;
+            ifNotZero += 2;
         }
 
         // Right-click, 20 seconds on one rider, or a stopped followed rider all move focus to the

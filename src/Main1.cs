@@ -171,20 +171,25 @@ public class Main1 : MonoBehaviour {
     // Update is called once per frame
     void Update () {
 
-        string str = string.Empty;
-        if (UDPManager.GetInstance().dataQueue.Count > 0)
+        // Every queued message is parsed this frame, oldest first; a bad one is skipped.
+        while (UDPManager.GetInstance().dataQueue.Count > 0)
         {
-            // Only one message per frame is parsed; the Clear below discards the rest.
-            str = UDPManager.GetInstance().dataQueue.Dequeue().ToString();
+            string str = UDPManager.GetInstance().dataQueue.Dequeue().ToString();
+            if (str != null && str != string.Empty)
+            {
+                try
+                {
+                    BicycleJSONDataVO vo = JsonUtility.FromJson<BicycleJSONDataVO>(str);
+                    bicycleVODirc[vo.ID].playerName = vo.userName;
+                    bicycleVODirc[vo.ID].Speed = vo.speed;
+                    bicycleVODirc[vo.ID].activeFlag = true;
+                }
+                catch (System.Exception e)
+                {
+
+                }
+            }
         }
-        if (str != null && str != string.Empty)
-        {
-            BicycleJSONDataVO vo = JsonUtility.FromJson<BicycleJSONDataVO>(str);
-            bicycleVODirc[vo.ID].playerName = vo.userName;
-            bicycleVODirc[vo.ID].Speed = vo.speed;
-            bicycleVODirc[vo.ID].activeFlag = true;
-        }
-        UDPManager.GetInstance().dataQueue.Clear();
 
 
         for (int i = 0; i < bicycleVOList.Count; i++)

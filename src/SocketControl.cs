@@ -59,17 +59,18 @@ public class SocketControl
         {
             try
             {
+                // A new socket for each try: a socket that failed to connect, or was closed, can't be used again.
+                m_clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 //此处不能将IP地址写死
                 IPAddress ip = IPAddress.Parse(ipAddress);
                 IPEndPoint point = new IPEndPoint(ip, port);
-                // A new socket for each try: a socket that failed to connect, or was closed, can't be used again.
-                m_clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 m_clientSocket.Connect(point);
                 _isConnected = true;
             }
             catch
             {
                 _isConnected = false;
+                m_clientSocket.Close();
             }
             Thread.Sleep(500);
         }
@@ -143,6 +144,7 @@ public class SocketControl
                     Console.WriteLine("SocketQuit:" + ex);
                 }
             }
+            m_clientSocket.Close();
         }
     }
 

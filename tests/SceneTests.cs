@@ -39,16 +39,21 @@ public class SceneTests
     static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script);
     List<BicycleVO> Riders => Field<List<BicycleVO>>(Get("main").GetComponent<Main>(), "bicycleVOList");
 
-    /// <summary>Sends a datagram to the game's UDPPort and runs the frame that reads it.</summary>
-    static bool Send(string json)
+    /// <summary>Sends datagrams to the game's UDPPort and runs the one frame that reads them.</summary>
+    static bool Send(params string[] jsons)
     {
-        UDPManager.SendUdp(int.Parse(XMLManager.UDPPort), "127.0.0.1", json);
-        Assert.True(SpinWait.SpinUntil(() => UDPManager.GetInstance().dataQueue.Count > 0, 2000));
+        foreach (string json in jsons)
+        {
+            UDPManager.SendUdp(int.Parse(XMLManager.UDPPort), "127.0.0.1", json);
+        }
+        Assert.True(SpinWait.SpinUntil(() => UDPManager.GetInstance().dataQueue.Count >= jsons.Length, 2000));
         return Run();
     }
 
-    static void Ride(int id, string userName, string speed) =>
-        Send("{\"MsgID\":\"1\",\"ID\":" + id + ",\"userName\":\"" + userName + "\",\"speed\":" + speed + ",\"forceLeft\":5,\"forceRight\":-12,\"steps\":40,\"calories\":3.2}");
+    static void Ride(int id, string userName, string speed) => Send(RideData(id, userName, speed));
+
+    static string RideData(int id, string userName, string speed) =>
+        "{\"MsgID\":\"1\",\"ID\":" + id + ",\"userName\":\"" + userName + "\",\"speed\":" + speed + ",\"forceLeft\":5,\"forceRight\":-12,\"steps\":40,\"calories\":3.2}";
 
     [Fact]
     public void MainStartsSendsStartMessageAndFollowsRiderZero()
@@ -93,8 +98,7 @@ public class SceneTests
     public void MainRidersRideRankByDistanceAndSlowToAStop()
     {
         Build("main");
-        Ride(1, "Bike2,Bob", "12");
-        Ride(2, "Bike3,Cy", "6");
+        Send(RideData(1, "Bike2,Bob", "12"), RideData(2, "Bike3,Cy", "6"));
         Run(70);
         Assert.True(Riders[1].distance > Riders[2].distance && Riders[2].distance > 0);
         Assert.Equal(0, Riders[1].rank);
@@ -117,6 +121,7 @@ public class SceneTests
         Run();
         Assert.Equal("rider 0", Followed);
 
+        Ride(0, "Bike1,Ann", "2.5");
         Ride(1, "Bike2,Bob", "5");
         Run(170);
         Assert.Equal("rider 0", Followed);
@@ -129,6 +134,13 @@ public class SceneTests
         Assert.Equal("rider 3", Followed);
         PlayerLoop.ReleaseMouseButton(1);
         Run();
+        Assert.Equal("rider 0", Followed);
+
+        // The followed rider stops: after 3 seconds the camera moves on.
+        Ride(0, "Bike1,Ann", "0");
+        Run(170);
+        Assert.Equal("rider 0", Followed);
+        Run(15);
         Assert.Equal("rider 1", Followed);
     }
 
@@ -171,9 +183,10 @@ public class SceneTests
         Assert.Equal(new[] { 1f, 1f, 1.2f, 1f }, heads.Select(h => h.transform.localScale.x));
 
         Vector3 start = Get("rider 1").transform.localPosition;
-        Ride(1, "Bike2,Ann", "12");
+        Send(RideData(1, "Bike2,Ann", "12"), RideData(2, "Bike3,Cy", "12"));
         Run(60);
         Assert.Equal("Bike2,Ann", heads[1].transform.Find("name").GetComponent<Text>().text);
+        Assert.Equal("Bike3,Cy", heads[2].transform.Find("name").GetComponent<Text>().text);
         Assert.Equal("Bike2,Ann", Get("rider 1").GetComponentInChildren<Text>().text);
         Assert.True((Get("rider 1").transform.localPosition - start).magnitude > 0.5f);
 
