@@ -161,8 +161,8 @@ public class Main : MonoBehaviour
 
                 try
                 {
-                    // Any malformed or unknown packet throws and is swallowed, leaving all rider state
-                    // unchanged for this frame.
+                    // Any malformed or unknown packet throws and is swallowed; the next queued packet
+                    // is still handled.
                     JObject jsonO = (JObject)JsonConvert.DeserializeObject(str);
                     if (jsonO != null)
                     {
